@@ -44,4 +44,14 @@ public class ArchiveTests
         File.WriteAllText(Path.Combine(folder, "..", "name.zip"), "");
         Assert.False(archive.GetTrendData(folder, "..\\name", out data));
     }
+
+    [Fact]
+    public void TranslatesEnvironmentVariableInDataSource()
+    {
+        string scheme, name = "TRENDS_" + Guid.NewGuid().ToString("N");
+        Environment.SetEnvironmentVariable(name, Path.GetDirectoryName(folder));
+        Assert.True(archive.GetArchiveScheme("%" + name + "%\\archive", out scheme));
+        Assert.Contains("<Machine>m1</Machine>", scheme);
+        Assert.False(archive.GetArchiveScheme("%" + name + "_UNSET%", out scheme));
+    }
 }
