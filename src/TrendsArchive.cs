@@ -3,6 +3,7 @@ using TrendsArchiveAccess;
 
 using System.Runtime.InteropServices;
 using System.IO;
+using System.Security;
 
 
 
@@ -87,12 +88,12 @@ namespace TrendsArchive
 
                                 sResult += "<Trend>";
                                 sResult += "<Prefix>" + sPrefix + "</Prefix>";
-                                sResult += "<Server>" + sServer + "</Server>";
-                                sResult += "<Date>" + sDate + "</Date>";
-                                sResult += "<Hour>" + sHour + "</Hour>";
-                                sResult += "<Machine>" + sMachine + "</Machine>";
-                                sResult += "<TrendName>" + sTrendName + "</TrendName>";
-                                sResult += "<TrendObjectName>" + sTrendObjectName + "</TrendObjectName>";
+                                sResult += "<Server>" + SecurityElement.Escape(sServer) + "</Server>";
+                                sResult += "<Date>" + SecurityElement.Escape(sDate) + "</Date>";
+                                sResult += "<Hour>" + SecurityElement.Escape(sHour) + "</Hour>";
+                                sResult += "<Machine>" + SecurityElement.Escape(sMachine) + "</Machine>";
+                                sResult += "<TrendName>" + SecurityElement.Escape(sTrendName) + "</TrendName>";
+                                sResult += "<TrendObjectName>" + SecurityElement.Escape(sTrendObjectName) + "</TrendObjectName>";
                                 sResult += "</Trend>";
                             }
                         }
@@ -103,7 +104,7 @@ namespace TrendsArchive
             }
             else
             {
-                sError = "Path not exists [" + sPath + "]";
+                sError = SecurityElement.Escape("Path not exists [" + sPath + "]");
             }
 
             sResult += "</TrendsArchive>";
@@ -132,7 +133,14 @@ namespace TrendsArchive
                 return false;
             }
 
-            trendData = File.ReadAllBytes(sFileFullPath);
+            try
+            {
+                trendData = File.ReadAllBytes(sFileFullPath);
+            }
+            catch (Exception)
+            {
+                return false;
+            }
 
             return true;
         }

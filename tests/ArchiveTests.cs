@@ -20,11 +20,13 @@ public class ArchiveTests
     public void ListsTrendFilesOnly()
     {
         string scheme;
+        File.WriteAllText(Path.Combine(folder, "tnd24_a&b_20261213_05_m3.zip"), "");
         Assert.True(archive.GetArchiveScheme(folder, out scheme));
         Assert.Contains("<Trend><Prefix>tnd24</Prefix><Server>srv_01</Server><Date>20261213</Date><Hour>05</Hour><Machine>m1</Machine>"
             + "<TrendName>m1:20261213,05</TrendName><TrendObjectName>tnd24_srv_01_20261213_05_m1</TrendObjectName></Trend>", scheme);
         Assert.Contains("<Server>b</Server><Date>20261212</Date><Hour>23</Hour><Machine>m2</Machine>", scheme);
-        Assert.Equal(2, scheme.Split(new[] { "<Trend>" }, StringSplitOptions.None).Length - 1);
+        Assert.Contains("<Server>a&amp;b</Server>", scheme);
+        Assert.Equal(3, scheme.Split(new[] { "<Trend>" }, StringSplitOptions.None).Length - 1);
     }
 
     [Fact]
@@ -43,6 +45,7 @@ public class ArchiveTests
         Assert.Equal(new byte[] { 1, 2, 3 }, data);
         File.WriteAllText(Path.Combine(folder, "..", "name.zip"), "");
         Assert.False(archive.GetTrendData(folder, "..\\name", out data));
+        Assert.False(archive.GetTrendData(folder, "tnd24_none", out data));
     }
 
     [Fact]
