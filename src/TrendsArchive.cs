@@ -62,7 +62,7 @@ namespace TrendsArchive
 
                         if (aFileNameParts.Length == 2)
                         {
-                            string sFileNameNoExt = aFileNameParts[0];
+                            string sFileNameNoExt = SecurityElement.Escape(aFileNameParts[0]);
 
                             string[] aNameParts = sFileNameNoExt.Split('_');
                             if (aNameParts.Length >= 5)
@@ -88,12 +88,12 @@ namespace TrendsArchive
 
                                 sResult += "<Trend>";
                                 sResult += "<Prefix>" + sPrefix + "</Prefix>";
-                                sResult += "<Server>" + SecurityElement.Escape(sServer) + "</Server>";
-                                sResult += "<Date>" + SecurityElement.Escape(sDate) + "</Date>";
-                                sResult += "<Hour>" + SecurityElement.Escape(sHour) + "</Hour>";
-                                sResult += "<Machine>" + SecurityElement.Escape(sMachine) + "</Machine>";
-                                sResult += "<TrendName>" + SecurityElement.Escape(sTrendName) + "</TrendName>";
-                                sResult += "<TrendObjectName>" + SecurityElement.Escape(sTrendObjectName) + "</TrendObjectName>";
+                                sResult += "<Server>" + sServer + "</Server>";
+                                sResult += "<Date>" + sDate + "</Date>";
+                                sResult += "<Hour>" + sHour + "</Hour>";
+                                sResult += "<Machine>" + sMachine + "</Machine>";
+                                sResult += "<TrendName>" + sTrendName + "</TrendName>";
+                                sResult += "<TrendObjectName>" + sTrendObjectName + "</TrendObjectName>";
                                 sResult += "</Trend>";
                             }
                         }
